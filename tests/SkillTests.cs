@@ -118,10 +118,10 @@ namespace ProtogenMod.Tests
             // The owner walks into its own field.
             body.transform.position = new Vector3(0f, 0f, 6f);
 
-            Host.Run(2f);
+            Host.Run(1f);
 
-            float hits = Host.Lost(enemy) / (2.5f * Damage);
-            Assert.InRange(hits, 3.99f, 4.01f);
+            // Ten sweeps, two of them half a second apart.
+            Assert.Equal(2 * 2.5f * Damage, Host.Lost(enemy), 0.01f);
             Assert.Equal(0f, Host.Lost(ally));
             Assert.Equal(0f, Host.Lost(body.GetComponent<HealthComponent>()));
         }
