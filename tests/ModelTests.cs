@@ -59,14 +59,26 @@ namespace ProtogenMod.Tests
             Assert.True(Vector3.Dot(animator.gun.forward, aim) > 0.99f);
             Assert.True(Vector3.Distance(Host.Bone(model, "hand.R").position, animator.gun.position) < 0.2f);
 
+            // Sprinting leaves dust at the foot that is set down, the one ahead.
+            animator.footstepDust = new GameObject("Dust");
+            body.isSprinting = true;
             float swing = 0f;
+            int steps = 0;
             for (int i = 0; i < 50; i++)
             {
                 body.transform.position += Vector3.forward * 0.12f;
                 Host.Run(0.02f);
                 swing = Mathf.Max(swing, Quaternion.Angle(Host.Bone(model, "thigh.L").localRotation, Host.Bone(model, "thigh.R").localRotation));
+                foreach (GameObject dust in Object.FindObjectsOfType<GameObject>().Where(g => g.name == "Dust(Clone)"))
+                {
+                    bool leftAhead = model.transform.InverseTransformPoint(Host.Bone(model, "toe.L").position).z > model.transform.InverseTransformPoint(Host.Bone(model, "toe.R").position).z;
+                    Assert.Equal(leftAhead, model.transform.InverseTransformPoint(dust.transform.position).x < 0f);
+                    Object.DestroyImmediate(dust);
+                    steps++;
+                }
             }
             Assert.True(swing > 20f);
+            Assert.True(steps >= 2);
         }
 
         [Fact]

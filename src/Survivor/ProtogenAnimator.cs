@@ -410,7 +410,7 @@ public class ProtogenAnimator : MonoBehaviour
         // Шаг: при смене знака косинуса фазы ставится стопа.
         if (grounded && moveBlend > 0.5f && Mathf.Sign(c) != Mathf.Sign(lastCos) && !displayMode)
         {
-            Footstep(c < 0f);
+            Footstep(c >= 0f);
         }
 
         lastCos = c;
