@@ -80,9 +80,7 @@ namespace ProtogenMod.Survivor
             survivorDef.descriptionToken = "PROTOGEN_DESCRIPTION";
             survivorDef.outroFlavorToken = "PROTOGEN_OUTRO_FLAVOR";
             survivorDef.mainEndingEscapeFailureFlavorToken = "PROTOGEN_OUTRO_FAILURE";
-            // The green channel reuses GunScale (0.85), as does bodyColor. Changing the gun scale
-            // also shifts both colours.
-            survivorDef.primaryColor = new Color(0.3f, GunScale, 1f);
+            survivorDef.primaryColor = new Color(0.3f, 0.85f, 1f);
             survivorDef.desiredSortPosition = 100f;
 
             ContentAddition.AddBody(bodyPrefab);
@@ -294,7 +292,7 @@ namespace ProtogenMod.Survivor
             cb.baseNameToken = "PROTOGEN_NAME";
             cb.subtitleNameToken = "PROTOGEN_SUBTITLE";
             cb.portraitIcon = ProtogenMod.Assets.ProtoAssets.portrait;
-            cb.bodyColor = new Color(0.3f, GunScale, 1f);
+            cb.bodyColor = new Color(0.3f, 0.85f, 1f);
             cb.baseMaxHealth = 110f;
             cb.levelMaxHealth = 33f;
             cb.baseRegen = 1.5f;
