@@ -37,13 +37,13 @@ namespace ProtogenMod.Survivor
 
         public static void Create()
         {
-            GameObject commando = ProtogenMod.Assets.ProtoAssets.LoadPrefab("RoR2/Base/Commando/CommandoBody.prefab");
+            GameObject commando = ProtoAssets.LoadPrefab("RoR2/Base/Commando/CommandoBody.prefab");
             Transform commandoModel = commando.GetComponent<ModelLocator>().modelTransform;
             FootstepHandler commandoFootsteps = commandoModel.GetComponent<FootstepHandler>();
             // Commando's footstep sound and dust are reused when present. The mod's own assets are
             // used when the handler or its dust prefab is missing.
-            string footstepSound = commandoFootsteps ? commandoFootsteps.baseFootstepString : ProtogenMod.Assets.ProtoVfx.footstepSound;
-            GameObject footstepDust = (commandoFootsteps && commandoFootsteps.footstepDustPrefab) ? commandoFootsteps.footstepDustPrefab : ProtogenMod.Assets.ProtoVfx.footstepDust;
+            string footstepSound = commandoFootsteps ? commandoFootsteps.baseFootstepString : ProtoVfx.footstepSound;
+            GameObject footstepDust = (commandoFootsteps && commandoFootsteps.footstepDustPrefab) ? commandoFootsteps.footstepDustPrefab : ProtoVfx.footstepDust;
 
             itemDisplayRuleSet = ScriptableObject.CreateInstance<ItemDisplayRuleSet>();
             itemDisplayRuleSet.name = "idrsProtogen";
@@ -89,7 +89,7 @@ namespace ProtogenMod.Survivor
 
         static GameObject BuildModel(string name, bool display, string footstepSound, GameObject footstepDust)
         {
-            PgmMesh data = ProtogenMod.Assets.ProtoAssets.bodyData;
+            PgmMesh data = ProtoAssets.bodyData;
             GameObject root = new GameObject(name);
             root.transform.SetParent(PrefabHolder.Root, false);
 
@@ -121,7 +121,7 @@ namespace ProtogenMod.Survivor
             GameObject meshObject = new GameObject("ProtogenMesh");
             meshObject.transform.SetParent(root.transform, false);
             SkinnedMeshRenderer renderer = meshObject.AddComponent<SkinnedMeshRenderer>();
-            Mesh bodyMesh = ProtogenMod.Assets.ProtoAssets.bodyMesh;
+            Mesh bodyMesh = ProtoAssets.bodyMesh;
             Matrix4x4[] binds = new Matrix4x4[boneCount];
             // Bind poses are taken while the skeleton sits at rest, so rest-pose vertices map to
             // themselves. bodyMesh is a shared asset, so every BuildModel call overwrites these
@@ -131,7 +131,7 @@ namespace ProtogenMod.Survivor
             renderer.sharedMesh = bodyMesh;
             renderer.bones = bones;
             renderer.rootBone = B("Root");
-            renderer.sharedMaterial = ProtogenMod.Assets.ProtoAssets.matBodyDefault;
+            renderer.sharedMaterial = ProtoAssets.matBodyDefault;
             // The bones are moved by ProtogenAnimator, so bounds are recomputed every frame and
             // culling follows the posed mesh.
             renderer.updateWhenOffscreen = true;
@@ -145,24 +145,24 @@ namespace ProtogenMod.Survivor
             // This places the gun's GripCenter marker at FistCenterR in hand space. If the marker
             // is missing, the gun origin goes there instead. With GripCenter at (0,0.1,0),
             // grip·(0,0.085,0) = (0,0,0.085), giving a local position of (0.085,-0.035,-0.085).
-            Vector3 gripCenter = ProtogenMod.Assets.ProtoAssets.gunData.markers.TryGetValue("GripCenter", out var gc) ? gc : Vector3.zero;
+            Vector3 gripCenter = ProtoAssets.gunData.markers.TryGetValue("GripCenter", out var gc) ? gc : Vector3.zero;
             gunPivot.localPosition = FistCenterR - grip * (gripCenter * GunScale);
-            gunPivot.gameObject.AddComponent<MeshFilter>().sharedMesh = ProtogenMod.Assets.ProtoAssets.gunMesh;
+            gunPivot.gameObject.AddComponent<MeshFilter>().sharedMesh = ProtoAssets.gunMesh;
             MeshRenderer gunMr = gunPivot.gameObject.AddComponent<MeshRenderer>();
-            gunMr.sharedMaterial = ProtogenMod.Assets.ProtoAssets.matGunDefault;
+            gunMr.sharedMaterial = ProtoAssets.matGunDefault;
 
             Transform pump = new GameObject("Pump").transform;
             pump.SetParent(gunPivot, false);
             // PumpRest, Muzzle and PumpGrip are read with the indexer and must exist in gunData,
             // or a KeyNotFoundException is thrown.
-            pump.localPosition = ProtogenMod.Assets.ProtoAssets.gunData.markers["PumpRest"];
-            pump.gameObject.AddComponent<MeshFilter>().sharedMesh = ProtogenMod.Assets.ProtoAssets.pumpMesh;
+            pump.localPosition = ProtoAssets.gunData.markers["PumpRest"];
+            pump.gameObject.AddComponent<MeshFilter>().sharedMesh = ProtoAssets.pumpMesh;
             MeshRenderer pumpMr = pump.gameObject.AddComponent<MeshRenderer>();
-            pumpMr.sharedMaterial = ProtogenMod.Assets.ProtoAssets.matGunDefault;
+            pumpMr.sharedMaterial = ProtoAssets.matGunDefault;
 
             Transform muzzle = new GameObject("Muzzle").transform;
             muzzle.SetParent(gunPivot, false);
-            muzzle.localPosition = ProtogenMod.Assets.ProtoAssets.gunData.markers["Muzzle"];
+            muzzle.localPosition = ProtoAssets.gunData.markers["Muzzle"];
 
             Transform palmL = new GameObject("PalmL").transform;
             palmL.SetParent(B("hand.L"), false);
@@ -199,9 +199,9 @@ namespace ProtogenMod.Survivor
             // The order is body, gun, pump. SetupSkins overwrites materials by these indices.
             characterModel.baseRendererInfos = new[]
             {
-                new CharacterModel.RendererInfo { renderer = renderer, defaultMaterial = ProtogenMod.Assets.ProtoAssets.matBodyDefault, defaultShadowCastingMode = ShadowCastingMode.On },
-                new CharacterModel.RendererInfo { renderer = gunMr, defaultMaterial = ProtogenMod.Assets.ProtoAssets.matGunDefault, defaultShadowCastingMode = ShadowCastingMode.On },
-                new CharacterModel.RendererInfo { renderer = pumpMr, defaultMaterial = ProtogenMod.Assets.ProtoAssets.matGunDefault, defaultShadowCastingMode = ShadowCastingMode.On }
+                new CharacterModel.RendererInfo { renderer = renderer, defaultMaterial = ProtoAssets.matBodyDefault, defaultShadowCastingMode = ShadowCastingMode.On },
+                new CharacterModel.RendererInfo { renderer = gunMr, defaultMaterial = ProtoAssets.matGunDefault, defaultShadowCastingMode = ShadowCastingMode.On },
+                new CharacterModel.RendererInfo { renderer = pumpMr, defaultMaterial = ProtoAssets.matGunDefault, defaultShadowCastingMode = ShadowCastingMode.On }
             };
 
             ProtogenAnimator pa = root.AddComponent<ProtogenAnimator>();
@@ -213,7 +213,7 @@ namespace ProtogenMod.Survivor
             // This is read after the pump is placed at PumpRest, so the animator returns the pump
             // to that spot.
             pa.pumpRestLocal = pump.localPosition;
-            pa.pumpGripGun = ProtogenMod.Assets.ProtoAssets.gunData.markers["PumpGrip"];
+            pa.pumpGripGun = ProtoAssets.gunData.markers["PumpGrip"];
             pa.gunLocalPos = gunPivot.localPosition;
             pa.gunLocalRot = grip;
             pa.displayMode = display;
@@ -291,7 +291,7 @@ namespace ProtogenMod.Survivor
             CharacterBody cb = body.GetComponent<CharacterBody>();
             cb.baseNameToken = "PROTOGEN_NAME";
             cb.subtitleNameToken = "PROTOGEN_SUBTITLE";
-            cb.portraitIcon = ProtogenMod.Assets.ProtoAssets.portrait;
+            cb.portraitIcon = ProtoAssets.portrait;
             cb.bodyColor = new Color(0.3f, 0.85f, 1f);
             cb.baseMaxHealth = 110f;
             cb.levelMaxHealth = 33f;
@@ -311,7 +311,7 @@ namespace ProtogenMod.Survivor
             FieldInfo crosshair = typeof(CharacterBody).GetField("_defaultCrosshairPrefab", BindingFlags.NonPublic | BindingFlags.Instance);
             // The crosshair is set only when both the private field and the asset exist. Otherwise
             // Commando's crosshair stays.
-            if (crosshair != null && ProtogenMod.Assets.ProtoVfx.crosshair) crosshair.SetValue(cb, ProtogenMod.Assets.ProtoVfx.crosshair);
+            if (crosshair != null && ProtoVfx.crosshair) crosshair.SetValue(cb, ProtoVfx.crosshair);
 
             CharacterDeathBehavior death = body.GetComponent<CharacterDeathBehavior>();
             if (death) death.deathState = new SerializableEntityStateType(typeof(ProtogenDeath));
@@ -368,7 +368,7 @@ namespace ProtogenMod.Survivor
             }
             loc.passiveSkill.enabled = false;
 
-            SkillDef primary = Skill("ProtogenScattergun", "PRIMARY", typeof(FireScattergun), ProtogenMod.Assets.ProtoAssets.iconPrimary, 0f, InterruptPriority.Any, d =>
+            SkillDef primary = Skill("ProtogenScattergun", "PRIMARY", typeof(FireScattergun), ProtoAssets.iconPrimary, 0f, InterruptPriority.Any, d =>
             {
                 d.mustKeyPress = false;
                 d.cancelSprintingOnActivation = true;
@@ -377,14 +377,14 @@ namespace ProtogenMod.Survivor
                 d.requiredStock = 0;
                 d.stockToConsume = 0;
             });
-            SkillDef secondary = Skill("ProtogenArcDischarge", "SECONDARY", typeof(ArcDischarge), ProtogenMod.Assets.ProtoAssets.iconSecondary, ProtoConfig.secondaryCooldown.Value, InterruptPriority.Skill, d => d.keywordTokens = new[] { "KEYWORD_STUNNING" });
-            SkillDef utility = Skill("ProtogenHardlightBarrier", "UTILITY", typeof(DeployBarrier), ProtogenMod.Assets.ProtoAssets.iconUtility, ProtoConfig.utilityCooldown.Value, InterruptPriority.PrioritySkill, d =>
+            SkillDef secondary = Skill("ProtogenArcDischarge", "SECONDARY", typeof(ArcDischarge), ProtoAssets.iconSecondary, ProtoConfig.secondaryCooldown.Value, InterruptPriority.Skill, d => d.keywordTokens = new[] { "KEYWORD_STUNNING" });
+            SkillDef utility = Skill("ProtogenHardlightBarrier", "UTILITY", typeof(DeployBarrier), ProtoAssets.iconUtility, ProtoConfig.utilityCooldown.Value, InterruptPriority.PrioritySkill, d =>
             {
                 d.mustKeyPress = true;
                 // The barrier can be raised without leaving a sprint.
                 d.cancelSprintingOnActivation = false;
             });
-            SkillDef special = Skill("ProtogenArcSentinel", "SPECIAL", typeof(ThrowSentinel), ProtogenMod.Assets.ProtoAssets.iconSpecial, ProtoConfig.specialCooldown.Value, InterruptPriority.PrioritySkill, d =>
+            SkillDef special = Skill("ProtogenArcSentinel", "SPECIAL", typeof(ThrowSentinel), ProtoAssets.iconSpecial, ProtoConfig.specialCooldown.Value, InterruptPriority.PrioritySkill, d =>
             {
                 d.mustKeyPress = true;
                 d.keywordTokens = new[] { "KEYWORD_SHOCKING" };
@@ -474,7 +474,7 @@ namespace ProtogenMod.Survivor
                 NameToken = "PROTOGEN_SKIN_DEFAULT_NAME",
                 Icon = Skins.CreateSkinIcon(new Color(0.92f, 0.94f, 0.96f), new Color(0.5f, 0.54f, 0.6f), new Color(0.1f, 0.1f, 0.12f), new Color(0.2f, 0.8f, 1f)),
                 RootObject = model,
-                RendererInfos = Infos(ProtogenMod.Assets.ProtoAssets.matBodyDefault, ProtogenMod.Assets.ProtoAssets.matGunDefault)
+                RendererInfos = Infos(ProtoAssets.matBodyDefault, ProtoAssets.matGunDefault)
             });
 
             SkinDef crimson = Skins.CreateNewSkinDef(new SkinDefParamsInfo
@@ -483,7 +483,7 @@ namespace ProtogenMod.Survivor
                 NameToken = "PROTOGEN_SKIN_CRIMSON_NAME",
                 Icon = Skins.CreateSkinIcon(new Color(0.63f, 0.13f, 0.16f), new Color(0.25f, 0.23f, 0.25f), new Color(0.06f, 0.05f, 0.05f), new Color(1f, 0.3f, 0.15f)),
                 RootObject = model,
-                RendererInfos = Infos(ProtogenMod.Assets.ProtoAssets.matBodyCrimson, ProtogenMod.Assets.ProtoAssets.matGunCrimson)
+                RendererInfos = Infos(ProtoAssets.matBodyCrimson, ProtoAssets.matGunCrimson)
             });
 
             SkinDef[] skins = { defaultSkin, crimson };
