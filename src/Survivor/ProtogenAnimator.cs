@@ -247,8 +247,7 @@ public class ProtogenAnimator : MonoBehaviour
 
     private void UpdateInputs(float dt, out Vector3 aimDir, out bool grounded, out bool sprinting, out float speed, out Vector3 planarDir)
     {
-        Quaternion worldRot = transform.rotation;
-        Quaternion inv = Quaternion.Inverse(worldRot);
+        Quaternion inv = Quaternion.Inverse(transform.rotation);
 
         // Скорости: по позиции тела, сглаженные; ускорение — во вращении тела.
         Vector3 bodyPos = body ? body.transform.position : transform.position;
@@ -475,7 +474,7 @@ public class ProtogenAnimator : MonoBehaviour
         bones[foot].localRotation = Quaternion.AngleAxis(-knee * 1.05f, Vector3.right);
 
         // Поднятие носка: пальцы смотрят вверх только во время подъёма ноги; на земле — ровно.
-        Quaternion toeRef = transform.rotation * Quaternion.Euler(0f, 0f, 0f);
+        Quaternion toeRef = transform.rotation;
         float upAmount = liftPhase * 22f * moveBlend + airBlend * 18f;
         // Set in world space, 75% of the way from the foot toward the character's facing tilted by
         // upAmount, so the toe stays near level with the character instead of following the foot.
@@ -521,10 +520,10 @@ public class ProtogenAnimator : MonoBehaviour
 
         // Голова: доводит остаток прицела в системе груди.
         Quaternion chestRotation = bones[iSpine2].rotation;
-        Vector3 aim2 = Quaternion.Inverse(chestRotation) * aimDir;
-        float yaw2 = Mathf.Clamp(Mathf.Atan2(aim2.x, aim2.z) * Mathf.Rad2Deg, -70f, 70f) * aimGate;
-        float pitch2 = Mathf.Clamp(Mathf.Asin(Mathf.Clamp(aim2.y, -1f, 1f)) * Mathf.Rad2Deg, -55f, 50f);
-        Quaternion headRotation = chestRotation * Quaternion.Euler(-pitch2, yaw2, 0f);
+        Vector3 aimInChest = Quaternion.Inverse(chestRotation) * aimDir;
+        float headYaw = Mathf.Clamp(Mathf.Atan2(aimInChest.x, aimInChest.z) * Mathf.Rad2Deg, -70f, 70f) * aimGate;
+        float headPitch = Mathf.Clamp(Mathf.Asin(Mathf.Clamp(aimInChest.y, -1f, 1f)) * Mathf.Rad2Deg, -55f, 50f);
+        Quaternion headRotation = chestRotation * Quaternion.Euler(-headPitch, headYaw, 0f);
         bones[iNeck].rotation = Quaternion.Slerp(chestRotation, headRotation, 0.35f);
         bones[iHead].rotation = headRotation;
     }
@@ -550,25 +549,24 @@ public class ProtogenAnimator : MonoBehaviour
         }
 
         smoothedAimFrame = Quaternion.Slerp(smoothedAimFrame, targetFrame, 1f - Mathf.Exp(-25f * dt));
-        Quaternion aimFrame = smoothedAimFrame;
 
         // Recoil falls by 5 per second, from 1 to 0 in 0.2 s. Squaring makes the kick die off
         // sooner: 0.1 s after firing the gun pitches 4° instead of 8°.
         float recoilSq = recoil * recoil;
-        Quaternion aimGunRot = aimFrame * Quaternion.Euler(-16f * recoilSq, 0f, 0f);
-        Vector3 gripDrone = chestPivot + aimFrame * (GripOffset + new Vector3(0f, 0.03f * recoilSq, -0.07f * recoilSq));
+        Quaternion aimGunRot = smoothedAimFrame * Quaternion.Euler(-16f * recoilSq, 0f, 0f);
+        Vector3 gripPoint = chestPivot + smoothedAimFrame * (GripOffset + new Vector3(0f, 0.03f * recoilSq, -0.07f * recoilSq));
 
         if (sprintBlend > 0f)
         {
             Quaternion sprintGunRot = chestRotation * Quaternion.Euler(-35f, -58f, 20f);
             Vector3 sprintGrip = chestPivot + chestRotation * SprintGripOffset;
             aimGunRot = Quaternion.Slerp(aimGunRot, sprintGunRot, sprintBlend);
-            gripDrone = Vector3.Lerp(gripDrone, sprintGrip, sprintBlend);
+            gripPoint = Vector3.Lerp(gripPoint, sprintGrip, sprintBlend);
         }
 
         // Правая кисть — на ручке оружия.
         Quaternion handR = aimGunRot * Quaternion.Inverse(gunLocalRot);
-        Vector3 targetR = gripDrone - handR * gunLocalPos;
+        Vector3 targetR = gripPoint - handR * gunLocalPos;
         Vector3 poleR = chestRotation * new Vector3(0.7f, -1f, -0.35f);
         SolveArm(iUArmR, iFArmR, iHandR, upperLenR, foreLenR, restDirUR, restDirFR, targetR, handR, poleR);
 
@@ -599,7 +597,7 @@ public class ProtogenAnimator : MonoBehaviour
             // Both SmoothSteps clamp their input, so the blend is 0 at u = 0 and u = 1 and stays 1
             // during the hold.
             float gestureBlend = Mathf.SmoothStep(0f, 1f, u / 0.18f) * (1f - Mathf.SmoothStep(0f, 1f, (u - 0.68f) / 0.32f));
-            GestureTarget(gesture, u, chestPivot, aimFrame, out Vector3 gPos, out Quaternion gRot, out float gOpen);
+            GestureTarget(gesture, u, chestPivot, smoothedAimFrame, out Vector3 gPos, out Quaternion gRot, out float gOpen);
             targetL = Vector3.Lerp(targetL, gPos, gestureBlend);
             handL = Quaternion.Slerp(handL, gRot, gestureBlend);
             gestureOpen = gOpen * gestureBlend;
