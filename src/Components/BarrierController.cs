@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ProtogenMod.Survivor;
 using RoR2;
 using RoR2.Projectile;
 using UnityEngine;
@@ -92,15 +93,15 @@ namespace ProtogenMod.Components
 
         private Vector3 Center
         {
-            // Raising the center 2.25 makes the box span from the ground to 4.5 high.
-            get { return base.transform.position + base.transform.up * 2.25f; }
+            // Raised by half the wall height, the box spans from the ground to the top.
+            get { return base.transform.position + base.transform.up * (Projectiles.BarrierHeight * 0.5f); }
         }
 
         // The volume is fixed (it doesn't track the rise animation).
         private Vector3 HalfExtents
         {
-            // The box is 11 wide, 4.5 tall and thickness deep, 1.6 by default.
-            get { return new Vector3(5.5f, 2.25f, this.thickness * 0.5f); }
+            // The box is as wide and tall as the wall and thickness deep, 1.6 by default.
+            get { return new Vector3(Projectiles.BarrierWidth * 0.5f, Projectiles.BarrierHeight * 0.5f, this.thickness * 0.5f); }
         }
 
         // Sweep the field volume each tick: hurt enemies, and (if enabled)
@@ -250,11 +251,11 @@ namespace ProtogenMod.Components
             {
                 return;
             }
-            // These bounds match the box's 5.5 half width and 4.5 height, in local space.
-            float halfWidth = 5.5f;
-            float halfHeight = 4.5f;
-            Vector3 start = new Vector3(Random.Range(-halfWidth, halfWidth), Random.Range(0.2f, halfHeight - 0.2f), 0f);
-            Vector3 end = new Vector3(Mathf.Clamp(start.x + Random.Range(-3f, 3f), -halfWidth, halfWidth), Random.Range(0.2f, halfHeight - 0.2f), 0f);
+            // These bounds match the wall's half width and height, in local space.
+            float halfWidth = Projectiles.BarrierWidth * 0.5f;
+            float height = Projectiles.BarrierHeight;
+            Vector3 start = new Vector3(Random.Range(-halfWidth, halfWidth), Random.Range(0.2f, height - 0.2f), 0f);
+            Vector3 end = new Vector3(Mathf.Clamp(start.x + Random.Range(-3f, 3f), -halfWidth, halfWidth), Random.Range(0.2f, height - 0.2f), 0f);
             int count = lr.positionCount;
             for (int i = 0; i < count; i++)
             {
