@@ -215,10 +215,10 @@ namespace ProtogenMod.Components
             }
             this.detonated = true;
 
-            float damage = ProtoConfig.specialFinalBlastDamage.Value;
+            float coefficient = ProtoConfig.specialFinalBlastDamage.Value;
             // The blast uses the owner's current damage stat times the config coefficient, e.g. 12
             // × 5 = 60. Without an owner it falls back to the projectile's damage.
-            float blastDamage = this.ownerBody ? this.ownerBody.damage : (this.projectileDamage ? this.projectileDamage.damage : 10f);
+            float damageStat = this.ownerBody ? this.ownerBody.damage : (this.projectileDamage ? this.projectileDamage.damage : 10f);
             new BlastAttack
             {
                 attacker = this.projectileController.owner,
@@ -226,7 +226,7 @@ namespace ProtogenMod.Components
                 teamIndex = this.team,
                 position = base.transform.position,
                 radius = this.finalBlastRadius,
-                baseDamage = blastDamage * damage,
+                baseDamage = damageStat * coefficient,
                 baseForce = 1200f,
                 crit = this.ownerBody && this.ownerBody.RollCrit(),
                 procCoefficient = 1f,
