@@ -51,7 +51,7 @@ namespace ProtogenMod.Survivor
                     if (rule.ruleType != ItemDisplayRuleType.ParentedPrefab) continue;
 
                     Transform srcChild = srcLocator.FindChild(rule.childName);
-                    string protogenChildName = ItemDisplays.MapChildName(rule.childName);
+                    string protogenChildName = MapChildName(rule.childName);
                     Transform protoChild = protogenLocator.FindChild(protogenChildName);
 
                     // A rule whose bone is missing on either model is dropped, and a group left
@@ -113,8 +113,7 @@ namespace ProtogenMod.Survivor
         private static float HeightOf(Transform model, Transform head)
         {
             if (!model || !head) return 0f;
-            Vector3 loc = model.InverseTransformPoint(head.position);
-            return Vector3.Scale(loc, Vector3.one).y;
+            return model.InverseTransformPoint(head.position).y;
         }
 
         private static Vector3 Div(Vector3 a, Vector3 b)
