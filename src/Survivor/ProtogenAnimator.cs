@@ -110,14 +110,14 @@ public class ProtogenAnimator : MonoBehaviour
         iEar1L = Find("Ear1.L"); iEar2L = Find("Ear2.L"); iEar1R = Find("Ear1.R"); iEar2R = Find("Ear2.R");
         iTail = new int[7];
         iTail[0] = Find("Tail");
-        for (int i = 1; i < 7; i++)
+        for (int i = 1; i < iTail.Length; i++)
         {
             iTail[i] = Find("Tail" + i);
         }
 
         iFingersL = new int[12];
         iFingersR = new int[12];
-        for (int index = 0; index < 12; index++)
+        for (int index = 0; index < iFingersL.Length; index++)
         {
             iFingersL[index] = Find("finger" + (index + 1) + ".L");
             iFingersR[index] = Find("finger" + (index + 1) + ".R");
